@@ -3,7 +3,6 @@ using GDPlugin;
 using torsaFen;
 using torsaFen.Forms.Docking;
 using torsaFen.MissionStorage;
-using torsaFen.Properties;
 using Localization;
 using static MissionCheckerPlugin.MissionCheckerLogic;
 using System;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using static torsaFen.MissionStorage;
+using torsaFen.MissionStorage;
 
 namespace MissionCheckerPlugin
 {
