@@ -76,6 +76,17 @@ namespace DarkUI.Controls
             BackColor = Color.FromArgb(76, 80, 82);
             ForeColor = Color.FromArgb(220, 220, 220);
         }
+
+        /// <summary>The text is centred on the whole button, whatever its padding.</summary>
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            e.Graphics.Clear(BackColor);
+            using (Pen pen = new Pen(Color.FromArgb(81, 81, 81)))
+            {
+                e.Graphics.DrawRectangle(pen, 0, 0, Width - 1, Height - 1);
+            }
+            TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, ForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
+        }
     }
 
     public class DarkLabel : Label

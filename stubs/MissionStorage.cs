@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using Utilities;
@@ -16,6 +15,7 @@ namespace torsaFen.MissionStorage
         private List<Locationwp> items = new List<Locationwp>();
         private List<GeoFence> geoFences = new List<GeoFence>();
         private int uploadId;
+        private readonly object uploadLock = new object();
 
         public Locationwp HomePosition { get; set; }
         public float ReturnAltitude { get; set; }
@@ -56,7 +56,10 @@ namespace torsaFen.MissionStorage
         /// <summary>Stops the running upload before its next item.</summary>
         public void DoCancel()
         {
-            Interlocked.Increment(ref uploadId);
+            lock (uploadLock)
+            {
+                uploadId++;
+            }
         }
 
         /// <summary>
@@ -65,24 +68,31 @@ namespace torsaFen.MissionStorage
         /// </summary>
         public void UploadWPS(ProgressBar progressBar)
         {
-            int id = Interlocked.Increment(ref uploadId);
-            SyncInProgress = true;
+            int id;
+            List<Locationwp> plain = GeneratePlainMission();
+            lock (uploadLock)
+            {
+                id = ++uploadId;
+                SyncInProgress = true;
+                MainView.MavConnection.ClearMission();
+            }
             try
             {
-                List<Locationwp> plain = GeneratePlainMission();
-                MainView.MavConnection.ClearMission();
                 for (int i = 0; i < plain.Count; i++)
                 {
-                    if (id != uploadId)
+                    lock (uploadLock)
                     {
-                        MainView.log.Info("Mission upload cancelled.");
-                        return;
+                        if (id != uploadId)
+                        {
+                            MainView.log.Info("Mission upload cancelled.");
+                            return;
+                        }
+                        if (!MainView.GetInstance().IsConnected)
+                        {
+                            throw new IOException("Vehicle link is down.");
+                        }
+                        MainView.MavConnection.SendMissionItem(plain[i]);
                     }
-                    if (!MainView.GetInstance().IsConnected)
-                    {
-                        throw new IOException("Vehicle link is down.");
-                    }
-                    MainView.MavConnection.SendMissionItem(plain[i]);
                     ControlPropertyHelper.SetControlPropertyThreadSafe(progressBar, "Value", (i + 1) * 100 / plain.Count);
                 }
                 IsDirty = false;
@@ -90,9 +100,12 @@ namespace torsaFen.MissionStorage
             }
             finally
             {
-                if (id == uploadId)
+                lock (uploadLock)
                 {
-                    SyncInProgress = false;
+                    if (id == uploadId)
+                    {
+                        SyncInProgress = false;
+                    }
                 }
             }
         }

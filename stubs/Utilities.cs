@@ -122,12 +122,16 @@ namespace Utilities
 
     public static class ControlPropertyHelper
     {
-        /// <summary>Sets a public property of a control by name, on the control's own thread.</summary>
+        /// <summary>
+        /// Sets a public property of a control by name, on the thread of its window: a hidden control
+        /// may have no handle yet, and then only its window knows that thread.
+        /// </summary>
         public static void SetControlPropertyThreadSafe(Control control, string propertyName, object propertyValue)
         {
-            if (control.InvokeRequired)
+            Control window = control.TopLevelControl ?? control;
+            if (window.InvokeRequired)
             {
-                control.Invoke((MethodInvoker)(() => SetControlPropertyThreadSafe(control, propertyName, propertyValue)));
+                window.Invoke((MethodInvoker)(() => SetControlPropertyThreadSafe(control, propertyName, propertyValue)));
                 return;
             }
             control.GetType().GetProperty(propertyName).SetValue(control, propertyValue, null);
