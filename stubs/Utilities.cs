@@ -76,7 +76,7 @@ namespace Utilities
 
         static readonly Dictionary<string, short[,]> tiles = new Dictionary<string, short[,]>();
 
-        public static string datadirectory = Path.Combine(Path.GetDirectoryName(typeof(srtm).Assembly.Location), "srtm");
+        static readonly string datadirectory = Path.Combine(Path.GetDirectoryName(typeof(srtm).Assembly.Location), "srtm");
 
         public static altresponce getAltitude(double lat, double lng, double zoom = 16)
         {

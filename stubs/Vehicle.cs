@@ -61,8 +61,7 @@ namespace torsaFen
         public List<Locationwp> MissionItems { get; } = new List<Locationwp>();
 
         /// <summary>Time the simulated link takes for one mission item.</summary>
-        [JsonIgnore]
-        public int ItemDelayMs { get; set; } = 100;
+        private const int ItemDelayMs = 100;
 
         public event EventHandler<bool> OnArmingStateChanged;
 
