@@ -130,11 +130,12 @@ namespace MissionCheckerPlugin
                 MainView.MavConnection.OnArmingStateChanged += Cs_OnArmingStateChanged;
             
             // Connected may be raised on a non-UI thread, so the visibility change is marshalled
-            // to the control's thread. The panel is hidden while armed.
-            mCheckerControl.Invoke((MethodInvoker)delegate {
-                mCheckerControl.Visible = !MainView.MavConnection.CurrentState.IsVehicleArmed;
-                mCheckerControl.Invalidate();
-            });
+            // to the control's thread, once the panel has a handle. The panel is hidden while armed.
+            if (MainView.MavConnection != null && mCheckerControl.IsHandleCreated)
+                mCheckerControl.Invoke((MethodInvoker)delegate {
+                    mCheckerControl.Visible = !MainView.MavConnection.CurrentState.IsVehicleArmed;
+                    mCheckerControl.Invalidate();
+                });
         }
         private void MainView_Disconnected(object sender, EventArgs e)
         {
@@ -340,7 +341,8 @@ namespace MissionCheckerPlugin
                     }
                     catch
                     {
-                        DarkMessageBox.ShowInformation(L.GetResourceValue("Unable to read Return mode action settings. Not critical."), "Information", DarkDialogButton.Ok);
+                        if (showDialog)
+                            DarkMessageBox.ShowInformation(L.GetResourceValue("Unable to read Return mode action settings. Not critical."), "Information", DarkDialogButton.Ok);
                     }
 
                 }
@@ -414,12 +416,13 @@ namespace MissionCheckerPlugin
                         }
                     }
                 }
-                // The second pass continues the same numbering and shares the same error cap.
+                // The second pass continues the same numbering and shares the same error cap, and
+                // adds no second "..." after the first pass's.
                 foreach (MissionCheckerResult item in results)
                 {
                     if (item.status != MissionCheckerStatus.MISSION_OK)
                     {
-                        if (errorDisplayCount >= maxErrorShowLimit) { sb.Append("..."); break; }
+                        if (errorDisplayCount >= maxErrorShowLimit) { if (!sb.ToString().EndsWith("...")) sb.Append("..."); break; }
                         switch (item.status)
                         {
                             case MissionCheckerStatus.MISSION_FAIL_GF_BREACH:

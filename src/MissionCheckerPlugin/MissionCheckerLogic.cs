@@ -241,9 +241,9 @@ namespace MissionCheckerPlugin
                     else
                     {
                         // Past the last land start, the return runs level from wp1 to home. wp1 is
-                        // raised to home altitude plus ReturnAltitude when it is below
-                        // ReturnAltitude. Legs ending at a takeoff or landing are exempt.
-                        float height_alt = (wp1.alt < ReturnAltitude) ? HomePosition.alt + ReturnAltitude : wp1.alt;
+                        // raised to ReturnAltitude when it is below it; CheckGroundCrossing adds
+                        // home altitude. Legs ending at a takeoff or landing are exempt.
+                        float height_alt = (wp1.alt < ReturnAltitude) ? ReturnAltitude : wp1.alt;
                         Utilities.Locationwp modifiedWaypoint = new Utilities.Locationwp() { lat = wp1.lat, lng = wp1.lng, alt = height_alt };
                         if (CheckGroundCrossing(modifiedWaypoint, new Utilities.Locationwp() { lat = HomePosition.lat, lng = HomePosition.lng, alt = height_alt }, 0) != MissionCheckerStatus.MISSION_OK
                                             && wp2.id != (int)MAVLink.MAV_CMD.LAND && wp2.id != (int)MAVLink.MAV_CMD.VTOL_LAND

@@ -276,7 +276,7 @@ namespace torsaFen.MissionStorage.Tests
 
             Ui(() => { MainView.MavConnection.CurrentState.VehicleLatitude = 47.47; MainView.MavConnection.CurrentState.VehicleLongitude = 8.5; });
             Assert.AreEqual("1. Possible ground collision when RTL from WP 5 to Home.", RouteCheck("MissionLowReturn").Trim());
-            Ui(() => { MainView.MavConnection.Params["RTL_TYPE"] = 1; MainView.MavConnection.Params["RTL_RETURN_ALT"] = 300; });
+            Ui(() => { MainView.MavConnection.Params["RTL_TYPE"] = 1; MainView.MavConnection.Params["RTL_RETURN_ALT"] = 600; });
             Assert.AreEqual("1. No DO_LAND sequence defined. Advice: define Land Start waypoint before landing point.", RouteCheck("MissionLowReturn").Trim());
         }
     }

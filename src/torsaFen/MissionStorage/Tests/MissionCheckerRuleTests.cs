@@ -58,8 +58,10 @@ namespace torsaFen.MissionStorage.Tests
         {
             // From waypoint 4, north of the hill, the straight return home crosses it.
             Assert.AreEqual("MISSION_FAIL_WP_LOW_RTH@5>-1, MISSION_OK@0", Check("MissionLowReturn"));
-            // A return altitude that clears the hill passes, but a return action needs a land start.
-            Assert.AreEqual("MISSION_FAIL_NO_DO_LAND@0, MISSION_OK@0", Check("MissionLowReturn", true, 300f));
+            // The return altitude is above home (400 m): 300 m stays below the 910 m ridge on the
+            // way home, 600 m clears it, but a return action needs a land start.
+            Assert.AreEqual("MISSION_FAIL_WP_LOW_RTH@5>-1, MISSION_FAIL_NO_DO_LAND@0, MISSION_OK@0", Check("MissionLowReturn", true, 300f));
+            Assert.AreEqual("MISSION_FAIL_NO_DO_LAND@0, MISSION_OK@0", Check("MissionLowReturn", true, 600f));
             // Before a land start, the return runs to the item after it, here across the hill.
             Assert.AreEqual("MISSION_FAIL_WP_LOW_RTH@2>5, MISSION_OK@0", Check("MissionLowReturnLandStart", true, 300f));
         }
