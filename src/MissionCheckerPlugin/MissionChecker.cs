@@ -393,16 +393,14 @@ namespace MissionCheckerPlugin
                                 sb.AppendLine(string.Format("{0}. {1}", ++errorDisplayCount, L.GetResourceValue("No DO_LAND sequence defined. Advice: define Land Start waypoint before landing point.")));
                                 break;
                             case MissionCheckerStatus.MISSION_FAIL_TOTAL_DISTANCE:
-                                // These fixed display values, 60000 here and 50 and 100 below, are
-                                // in meters before unit conversion, and must match the checker's
-                                // limits.
-                                sb.AppendLine(string.Format("{0}. {1} ", ++errorDisplayCount, L.GetResourceValue("Total flight distance is more than")) + MainView.UnitsConverter.DistanceToDisplayUnits(60000).ToString("0.00") + " " + MainView.UnitsConverter.GetDistanceUnits + ".");
+                                // The checker's limits are in meters before unit conversion.
+                                sb.AppendLine(string.Format("{0}. {1} ", ++errorDisplayCount, L.GetResourceValue("Total flight distance is more than")) + MainView.UnitsConverter.DistanceToDisplayUnits(MISSION_MAX_DISTANCE).ToString("0.00") + " " + MainView.UnitsConverter.GetDistanceUnits + ".");
                                 break;
                             case MissionCheckerStatus.MISSION_FAIL_NOT_ENOUGH_WAYPOINTS:
                                 sb.AppendLine(string.Format("{0}. {1}", ++errorDisplayCount, L.GetResourceValue("Planned mission contains not enough waypoints.")));
                                 break;
                             case MissionCheckerStatus.MISSION_FAIL_TAKEOFF_DISTANCE:
-                                sb.AppendLine(string.Format("{0}. {1} ", ++errorDisplayCount, L.GetResourceValue("First takeoff waypoint is too close. Please place takeoff waypoint")) + MainView.UnitsConverter.DistanceToDisplayUnits(50).ToString("0.00") + " " + MainView.UnitsConverter.GetDistanceUnits + " " + L.GetResourceValue("from UAV away."));
+                                sb.AppendLine(string.Format("{0}. {1} ", ++errorDisplayCount, L.GetResourceValue("First takeoff waypoint is too close. Please place takeoff waypoint")) + MainView.UnitsConverter.DistanceToDisplayUnits(TAKEOFF_MIN_DISTANCE).ToString("0.00") + " " + MainView.UnitsConverter.GetDistanceUnits + " " + L.GetResourceValue("from UAV away."));
                                 break;
                             case MissionCheckerStatus.MISSION_FAIL_GROUND_CROSSING:
                                 // WaypointID is zero-based: segment failures show ID and ID+1, and
@@ -432,7 +430,7 @@ namespace MissionCheckerPlugin
                                 sb.AppendLine(string.Format("{0}. {1} {2} - {3}.", ++errorDisplayCount, L.GetResourceValue("Geofence breach at"), item.WaypointID, item.WaypointID + 1));
                                 break;
                             case MissionCheckerStatus.MISSION_FAIL_LOITER_RADIUS:
-                                sb.AppendLine(string.Format("{0}. {1} ", ++errorDisplayCount, L.GetResourceValue("Loiter radius is less than:")) + string.Format("{0}", MainView.UnitsConverter.DistanceToDisplayUnits(100)) + string.Format("{0} {1} {2}.", MainView.UnitsConverter.GetDistanceUnits, L.GetResourceValue("at point"), item.WaypointID + 1));
+                                sb.AppendLine(string.Format("{0}. {1} ", ++errorDisplayCount, L.GetResourceValue("Loiter radius is less than:")) + string.Format("{0}", MainView.UnitsConverter.DistanceToDisplayUnits(LOITER_MIN_RADIUS)) + string.Format("{0} {1} {2}.", MainView.UnitsConverter.GetDistanceUnits, L.GetResourceValue("at point"), item.WaypointID + 1));
                                 break;
                             case MissionCheckerStatus.MISSION_FAIL_WP_DISTANCE:
                                 sb.AppendLine(string.Format("{0}. {1} {2} {3} {4} {5}", ++errorDisplayCount, L.GetResourceValue("Distance between waypoints:"), item.WaypointID, L.GetResourceValue("and"), item.WaypointID + 1, L.GetResourceValue("is too big.")));
