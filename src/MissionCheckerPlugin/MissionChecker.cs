@@ -60,8 +60,7 @@ namespace MissionCheckerPlugin
                 {
                     ForeColor = System.Drawing.Color.FromArgb(220, 220, 220),
                     Name = "checkMissionToolStripMenuItem",
-                    ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.M)
-                                | System.Windows.Forms.Keys.Control)),
+                    ShortcutKeys = Keys.Control | Keys.M,
                     Size = new System.Drawing.Size(180, 22),
                     Text = L.GetResourceValue("Check mission")
                 };
@@ -70,7 +69,7 @@ namespace MissionCheckerPlugin
                     PerformMissionCheck(MainView.Mission, false, true);
                 };
                 ((ToolStripDropDownButton)menuitems[0]).DropDownItems.Add(new ToolStripSeparator());
-                ((ToolStripDropDownButton)menuitems[0]).DropDownItems.Add((ToolStripMenuItem)checkmenuitem);
+                ((ToolStripDropDownButton)menuitems[0]).DropDownItems.Add(checkmenuitem);
             }
             //Unregister event to use a new one
             MainView.GetInstance().BTN_Upload.Click -= MainView.GetInstance().BTN_Upload_Click;

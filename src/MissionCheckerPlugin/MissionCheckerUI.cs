@@ -31,21 +31,13 @@ namespace MissionCheckerPlugin
             BTN_Abort.Text = L.GetResourceValue("Abort");
             this.formatedMessage = formatedMessage;
             BTN_Abort.Click += (sender, e) => {
-                {
-                    Result = DialogResult.No;
-                    Close();
-                }
-                ;
-            }
-            ;
+                Result = DialogResult.No;
+                Close();
+            };
             BTN_Confirm.Click += (sender, e) => {
-                {
-                    Result = DialogResult.Yes;
-                    Close();
-                }
-                ;
-            }
-            ;
+                Result = DialogResult.Yes;
+                Close();
+            };
             LabelTitle.Text = L.GetResourceValue("Mission checker notification.");
             BuildUIForm();
             ShowDialog();
@@ -56,7 +48,6 @@ namespace MissionCheckerPlugin
             // Splitting on both CR and LF and dropping empty entries gives one entry per message
             // line for CRLF or LF text.
             string[] messages = this.formatedMessage.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            int MessageCount = messages.Length;
             // Height is the top and bottom bars plus middle padding, then 19 px per message; three
             // messages add 57 px.
             Height = (PanelTop.Height + PanelBottom.Height) + (PanelMiddle.Padding.Top + PanelMiddle.Padding.Bottom);
@@ -73,7 +64,7 @@ namespace MissionCheckerPlugin
                     Text = message
                 });
             }
-            Height += (MessageCount * lineHeight);
+            Height += messages.Length * lineHeight;
             // Dock.Top places the last-added control topmost, so reversing shows the first message
             // at the top.
             listLabels.Reverse();
