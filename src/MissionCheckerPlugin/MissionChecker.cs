@@ -126,7 +126,7 @@ namespace MissionCheckerPlugin
             //Register connected disconnected event only when connected 
             //in case for example ardupilot vehicle tries to re-arm event is raised
             if (MainView.MavConnection != null)
-                MainView.MavConnection.OnArmingStateChanged += Cs_OnArmingStateChanged;
+                MainView.MavConnection.OnArmingStateChanged += MavConnection_OnArmingStateChanged;
             
             // Connected may be raised on a non-UI thread, so the visibility change is marshalled
             // to the control's thread, once the panel has a handle. The panel is hidden while armed.
@@ -139,10 +139,10 @@ namespace MissionCheckerPlugin
         private void MainView_Disconnected(object sender, EventArgs e)
         {
             if (MainView.MavConnection != null)
-                MainView.MavConnection.OnArmingStateChanged -= Cs_OnArmingStateChanged;
+                MainView.MavConnection.OnArmingStateChanged -= MavConnection_OnArmingStateChanged;
         }
 
-        private void Cs_OnArmingStateChanged(object sender, bool isArmed)
+        private void MavConnection_OnArmingStateChanged(object sender, bool isArmed)
         {
             // Invoke throws when the handle does not exist yet, so arming changes that arrive
             // before the panel is shown are ignored.
@@ -285,8 +285,8 @@ namespace MissionCheckerPlugin
         {
             // With no dialog, up to 99 errors are listed; the dialog shows at most 7.
             int maxErrorShowLimit = 99;
-            bool rtlAltitude = false;
-            bool currentLocation = false;
+            bool returnActionSet = false;
+            bool isPositionFixed = false;
             // Local copies are used as fallbacks when no vehicle position or RTL parameters are
             // available. homeLocation is assigned by reference from the mission, so whether
             // setting lat/lng below changes the mission's home depends on Locationwp.
@@ -317,7 +317,7 @@ namespace MissionCheckerPlugin
                     {
                         homeLocation.lat = MainView.MavConnection.CurrentState.VehicleLatitude;
                         homeLocation.lng = MainView.MavConnection.CurrentState.VehicleLongitude;
-                        currentLocation = true;
+                        isPositionFixed = true;
                     }
                     // Checking rtl altitude parameters
                     try
@@ -329,8 +329,8 @@ namespace MissionCheckerPlugin
                             // reads RTL_RETURN_ALT.
                             if ((int)Math.Round(MainView.MavConnection.ParamList["RTL_TYPE"].GetValue()) == 1)
                             {
-                                rtlAltitude = true;
-                                if (rtlAltitude && MainView.MavConnection.ParamList["RTL_RETURN_ALT"] != null)
+                                returnActionSet = true;
+                                if (returnActionSet && MainView.MavConnection.ParamList["RTL_RETURN_ALT"] != null)
                                 {
                                     returnAltitude = (float)MainView.MavConnection.ParamList["RTL_RETURN_ALT"].GetValue();
                                 }
@@ -347,7 +347,7 @@ namespace MissionCheckerPlugin
                 }
             }
             catch { }
-            List<MissionCheckerResult> results = MissionCheckerLogic.GetInstance(homeLocation, rtlAltitude, returnAltitude).CheckMission(plannedMission, currentLocation);
+            List<MissionCheckerResult> results = MissionCheckerLogic.GetInstance(homeLocation, returnActionSet, returnAltitude).CheckMission(plannedMission, isPositionFixed);
 
             System.Text.StringBuilder sb = new System.Text.StringBuilder("");
             bool status = false;

@@ -66,8 +66,8 @@ namespace MissionCheckerPlugin
         const int MISSION_BVLOS_MIN_ALTITUDE = 59;
         const int MISSION_BVLOS_MIN_DISTANCE = 1000;
 
-        const float ALT_CIMB_MAX = 5; // m/s
-        const float ALT_DECENT_MAX = 3;
+        const float ALT_CLIMB_MAX = 5; // m/s
+        const float ALT_DESCENT_MAX = 3;
         const int ALT_ANGLE_MAX = 17; // degrees
         const int ALT_ANGLE_MIN = -10; // degrees
 
@@ -97,7 +97,7 @@ namespace MissionCheckerPlugin
         /// Fewer than 3 items returns only NOT_ENOUGH_WAYPOINTS. Otherwise the findings are
         /// followed by one MISSION_OK entry, which is added even when failures exist.
         /// </summary>
-        public List<MissionCheckerResult> CheckMission(Mission plannedMission, bool isPostionFixed = false)
+        public List<MissionCheckerResult> CheckMission(Mission plannedMission, bool isPositionFixed = false)
         {
             const int errorLimit = 9999;
             List<MissionCheckerResult> results = new List<MissionCheckerResult>();
@@ -124,7 +124,7 @@ namespace MissionCheckerPlugin
             }
 
             // Only mission[0] is tested, and only when the position is fixed.
-            if (isPostionFixed && CheckTakeoffDistanceMax(mission[0]) != MissionCheckerStatus.MISSION_OK)
+            if (isPositionFixed && CheckTakeoffDistanceMin(mission[0]) != MissionCheckerStatus.MISSION_OK)
             {
                 results.Add(new MissionCheckerResult() { WaypointID = 0, status = MissionCheckerStatus.MISSION_FAIL_TAKEOFF_DISTANCE });
             }
@@ -295,10 +295,10 @@ namespace MissionCheckerPlugin
 
             foreach (GeoFence gf in geofences)
             {
-                Type Type = gf.GetType();
+                Type geofenceType = gf.GetType();
                 bool isGeoVectorCrossing = false;
 
-                if (Type.GetMethod("CheckGeofenceViolationVector") != null)
+                if (geofenceType.GetMethod("CheckGeofenceViolationVector") != null)
                 {
                     isGeoVectorCrossing = gf.CheckGeofenceViolationVector(pointA.toLatLonAlt(), pointB.toLatLonAlt());
                 }
@@ -308,7 +308,7 @@ namespace MissionCheckerPlugin
                 }
                 if (isGeoVectorCrossing)
                 {
-                    return Type.GetMethod("CheckGeofenceViolationVector") != null ? MissionCheckerStatus.MISSION_FAIL_GF_BREACH_VECTOR : MissionCheckerStatus.MISSION_FAIL_GF_BREACH;
+                    return geofenceType.GetMethod("CheckGeofenceViolationVector") != null ? MissionCheckerStatus.MISSION_FAIL_GF_BREACH_VECTOR : MissionCheckerStatus.MISSION_FAIL_GF_BREACH;
                 }
             }
 
@@ -361,12 +361,12 @@ namespace MissionCheckerPlugin
 
             // At 15 m/s, +30 m over 100 m is 16.7 deg and 4.5 m/s, which passes. -20 m over 100 m
             // is -11.3 deg, which fails the -10 deg limit.
-            float PlaneClimpAngle = (float)(Math.Atan(deltaHeight / deltaHorizontalDistance) * (180 / Math.PI)); // Required climb angle to achieve
+            float PlaneClimbAngle = (float)(Math.Atan(deltaHeight / deltaHorizontalDistance) * (180 / Math.PI)); // Required climb angle to achieve
             float CruisingSpeed = 15; // We don't have the value so using a basic value
-            float PlaneClimpSpeed = (deltaHeight / (deltaHorizontalDistance / CruisingSpeed)); // Required climb speed to achieve
+            float PlaneClimbSpeed = (deltaHeight / (deltaHorizontalDistance / CruisingSpeed)); // Required climb speed to achieve
 
             // Only check for climb rate and climb angle; the negate of it will use descend
-            if (PlaneClimpAngle >= ALT_ANGLE_MAX || PlaneClimpAngle <= ALT_ANGLE_MIN || PlaneClimpSpeed > ALT_CIMB_MAX || PlaneClimpSpeed < -ALT_DECENT_MAX)
+            if (PlaneClimbAngle >= ALT_ANGLE_MAX || PlaneClimbAngle <= ALT_ANGLE_MIN || PlaneClimbSpeed > ALT_CLIMB_MAX || PlaneClimbSpeed < -ALT_DESCENT_MAX)
             {
                 return MissionCheckerStatus.MISSION_FAIL_STALL;
             }
@@ -499,7 +499,7 @@ namespace MissionCheckerPlugin
         /// A plain TAKEOFF always passes. Otherwise the rounded distance from home must be at least
         /// 50 m, so 49.6 m rounds to 50 and passes.
         /// </summary>
-        MissionCheckerStatus CheckTakeoffDistanceMax(Utilities.Locationwp wp)
+        MissionCheckerStatus CheckTakeoffDistanceMin(Utilities.Locationwp wp)
         {
             if (wp.id == (int)MAVLink.MAV_CMD.TAKEOFF)
             {

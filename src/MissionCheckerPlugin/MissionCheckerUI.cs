@@ -12,7 +12,7 @@ namespace MissionCheckerPlugin
     public class MissionCheckerUI : DarkForm
     {
         public DialogResult Result = DialogResult.Abort;
-        private string formatedMessage = "";
+        private string formattedMessage = "";
         private Panel PanelBottom;
         private Panel PanelTop;
         private Panel PanelMiddle;
@@ -24,12 +24,12 @@ namespace MissionCheckerPlugin
         /// Shows itself modally from the constructor, so Result is read after construction returns;
         /// it stays Abort if the form closes without either button.
         /// </summary>
-        public MissionCheckerUI(string formatedMessage, LanguageProvider L)
+        public MissionCheckerUI(string formattedMessage, LanguageProvider L)
         {
             InitializeComponent();
             BTN_Confirm.Text = L.GetResourceValue("Accept");
             BTN_Abort.Text = L.GetResourceValue("Abort");
-            this.formatedMessage = formatedMessage;
+            this.formattedMessage = formattedMessage;
             BTN_Abort.Click += (sender, e) => {
                 Result = DialogResult.No;
                 Close();
@@ -47,7 +47,7 @@ namespace MissionCheckerPlugin
         {
             // Splitting on both CR and LF and dropping empty entries gives one entry per message
             // line for CRLF or LF text.
-            string[] messages = this.formatedMessage.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] messages = this.formattedMessage.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             // Height is the top and bottom bars plus middle padding, then 19 px per message; three
             // messages add 57 px.
             Height = (PanelTop.Height + PanelBottom.Height) + (PanelMiddle.Padding.Top + PanelMiddle.Padding.Bottom);

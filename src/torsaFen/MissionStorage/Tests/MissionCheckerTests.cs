@@ -124,7 +124,7 @@ namespace torsaFen.MissionStorage.Tests
         }
 
         [TestMethod]
-        public void CheckMissionWaypointDistancetTooBig()
+        public void CheckMissionWaypointDistanceTooBig()
         {
             testMissions.TryGetValue("MissionWpDistanceFail", out Mission testMission);
             if (testMission == null)
