@@ -288,8 +288,8 @@ namespace MissionCheckerPlugin
             bool returnActionSet = false;
             bool isPositionFixed = false;
             // Local copies are used as fallbacks when no vehicle position or RTL parameters are
-            // available. homeLocation is assigned by reference from the mission, so whether
-            // setting lat/lng below changes the mission's home depends on Locationwp.
+            // available. Locationwp is a struct, so setting lat/lng below leaves the mission's
+            // home as it is.
             Locationwp homeLocation = MainView.Mission.HomePosition;
             float returnAltitude = MainView.Mission.ReturnAltitude;
 
