@@ -206,7 +206,7 @@ namespace MissionCheckerPlugin
             {
                 DarkMessageBox.ShowInformation(L.GetResourceValue("Please check your connection"), "Communication error", DarkDialogButton.Ok);
                 return;
-            };
+            }
 
             // Upload is refused without a message while the vehicle is armed and flying the
             // mission.
